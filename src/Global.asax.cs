@@ -1,5 +1,23 @@
 namespace PQIWS_API
 {
+	using System.Web.Http;
+	using System.Web.Mvc;
+	using System.Web.Routing;
+
+	public class WebApiApplication : System.Web.HttpApplication
+	{
+		protected void Application_Start()
+		{
+			GlobalConfiguration.Configure(WebApiConfig.Register);
+			FilterConfig.RegisterGlobalFilters(GlobalFilters.Filters);
+			RouteConfig.RegisterRoutes(RouteTable.Routes);
+			DatabaseConfig.Register();
+		}
+	}
+}
+
+namespace PQIWS_API
+{
 	public class FilterConfig
 	{
 		public static void RegisterGlobalFilters(System.Web.Mvc.GlobalFilterCollection filters)
@@ -31,6 +49,8 @@ namespace PQIWS_API
 
 namespace PQIWS_API
 {
+	using System.Web.Http;
+
 	public static class WebApiConfig
 	{
 		public static void Register(System.Web.Http.HttpConfiguration config)

@@ -1,0 +1,1 @@
+<%@ Application Codebehind="Global.asax.cs" Inherits="PQIWS_API.WebApiApplication" Language="C#" %>
