@@ -1,0 +1,1 @@
+SELECT * FROM {0}AuditCurve WHERE ID = @auditCurveID

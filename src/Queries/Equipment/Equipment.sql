@@ -1,0 +1,3 @@
+SELECT CONCAT('/Equipment/', ID) AS Path, CONCAT('/FacilityAudit/', FacilityAuditID) AS FacilityAudit, CONCAT('/Area?equipmentID=', ID) AS Areas,
+	CONCAT('/AuditCurve?equipmentID=', ID) AS AuditCurves, Title, Rank, Content
+FROM {0}Equipment
