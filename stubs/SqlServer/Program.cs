@@ -87,9 +87,6 @@ namespace SqlServer
 						}
 					}
 				}
-				catch (EndOfStreamException)
-				{
-				}
 				catch (IOException)
 				{
 				}
@@ -183,7 +180,7 @@ namespace SqlServer
 					}
 				}
 			}
-			catch (Exception exception) when (!(exception is IOException))
+			catch (Exception exception)
 			{
 				Token(response, 0xAA, body =>
 				{
