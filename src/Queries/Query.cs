@@ -81,7 +81,7 @@ namespace PQIWS_API.Queries
 			command.Parameters.Clear();
 			for (int i = 0; i < Parameters.Length; i++)
 			{
-				command.Parameters.AddWithValue(Parameters[i], values[i]);
+				command.Parameters.AddWithValue(Parameters[i], values[i] ?? DBNull.Value);
 			}
 		}
 	} 
