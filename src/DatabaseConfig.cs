@@ -73,7 +73,7 @@ namespace PQIWS_API
 					Disposed = true;
 				}
 			}
-			public static global::PQIWS_API.DatabaseConfig.ConnectionWrapper Create(string connectionString, string customer)
+			public static ConnectionWrapper Create(string connectionString, string customer)
 			{
 
 				int customerID;

@@ -57,7 +57,7 @@ namespace PQIWS_API
 		{
 			// Web API routes
 			config.MapHttpAttributeRoutes();
-			config.Filters.Add(new global::PQIWS_API.Filters.CaptureExceptionFilterAttribute());
+			config.Filters.Add(new Filters.CaptureExceptionFilterAttribute());
 		}
 	}
 }
