@@ -18,7 +18,7 @@ namespace PQIWS_API.Controllers
         public List<Models.Equipment> GetEquipment()
         {
             Query query = DatabaseService.EquipmentQuery;
-            string db = GetSchema("USER");
+            string db = GetSchema(DatabaseConfig.UserDB);
 
             using (IConnectionWrapper fi3Conn = OpenConnection())
             using (DataTable equipment = query.RetrieveData(fi3Conn, db))
@@ -30,7 +30,7 @@ namespace PQIWS_API.Controllers
         public List<Models.Equipment> GetEquipmentByFacilityAudit(int facilityAuditID)
         {
             Query query = DatabaseService.EquipmentByFacilityAuditQuery;
-            string db = GetSchema("USER");
+            string db = GetSchema(DatabaseConfig.UserDB);
 
             using (IConnectionWrapper fi3Conn = OpenConnection())
             using (DataTable equipment = query.RetrieveData(fi3Conn, db, facilityAuditID))
@@ -42,7 +42,7 @@ namespace PQIWS_API.Controllers
         public List<Models.Equipment> GetEquipmentByArea(int areaID)
         {
             Query query = DatabaseService.EquipmentByAreaQuery;
-            string db = GetSchema("USER");
+            string db = GetSchema(DatabaseConfig.UserDB);
 
             using (IConnectionWrapper fi3Conn = OpenConnection())
             using (DataTable equipment = query.RetrieveData(fi3Conn, db, areaID))
@@ -54,7 +54,7 @@ namespace PQIWS_API.Controllers
         public Models.Equipment GetEquipment(int equipmentID)
         {
             Query query = DatabaseService.OneEquipmentQuery;
-            string db = GetSchema("USER");
+            string db = GetSchema(DatabaseConfig.UserDB);
 
             using (IConnectionWrapper fi3Conn = OpenConnection())
             using (DataTable data = query.RetrieveData(fi3Conn, db, equipmentID))

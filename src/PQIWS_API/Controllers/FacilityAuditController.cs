@@ -19,7 +19,7 @@ namespace PQIWS_API.Controllers
         public List<Models.FacilityAudit> GetFacilityAudits()
         {
             Query query = DatabaseService.FacilityAuditsQuery;
-            string db = GetSchema("USER");
+            string db = GetSchema(DatabaseConfig.UserDB);
 
             using (IConnectionWrapper fi3Conn = OpenConnection())
             using (DataTable facilityAudit = query.RetrieveData(fi3Conn, db))
@@ -30,7 +30,7 @@ namespace PQIWS_API.Controllers
         public List<Models.FacilityAudit> GetFacilityAudits(int facilityID)
         {
             Query query = DatabaseService.FacilityAuditsByFacilityQuery;
-            string db = GetSchema("USER");
+            string db = GetSchema(DatabaseConfig.UserDB);
 
             using (IConnectionWrapper fi3Conn = OpenConnection())
             using (DataTable facilityAudit = query.RetrieveData(fi3Conn, db, facilityID))
@@ -41,7 +41,7 @@ namespace PQIWS_API.Controllers
         public Models.FacilityAudit GetFacilityAudit(int facilityAuditID)
         {
             Query query = DatabaseService.FacilityAuditQuery;
-            string db = GetSchema("USER");
+            string db = GetSchema(DatabaseConfig.UserDB);
 
             using (IConnectionWrapper fi3Conn = OpenConnection())
             using (DataTable facility = query.RetrieveData(fi3Conn, db, facilityAuditID))

@@ -18,7 +18,7 @@ namespace PQIWS_API.Controllers
         public List<Models.Facility> GetFacilities()
         {
             Query query = DatabaseService.FacilitiesQuery;
-            string db = GetSchema("USER");
+            string db = GetSchema(DatabaseConfig.UserDB);
 
             using (IConnectionWrapper fi3Conn = OpenConnection())
             using (DataTable facilities = query.RetrieveData(fi3Conn, db))
@@ -30,7 +30,7 @@ namespace PQIWS_API.Controllers
         public List<Models.Facility> GetFacilities(int addressID)
         {
             Query query = DatabaseService.FacilitiesByAddressQuery;
-            string db = GetSchema("USER");
+            string db = GetSchema(DatabaseConfig.UserDB);
 
             using (IConnectionWrapper fi3Conn = OpenConnection())
             using (DataTable facilities = query.RetrieveData(fi3Conn, db, addressID))
@@ -42,7 +42,7 @@ namespace PQIWS_API.Controllers
         public Models.Facility GetFacility(int facilityID)
         {
             Query query = DatabaseService.FacilityQuery;
-            string db = GetSchema("USER");
+            string db = GetSchema(DatabaseConfig.UserDB);
 
             using (IConnectionWrapper fi3Conn = OpenConnection())
             using (DataTable facility = query.RetrieveData(fi3Conn, db, facilityID))

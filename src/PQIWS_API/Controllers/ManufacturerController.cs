@@ -19,12 +19,12 @@ namespace PQIWS_API.Controllers
         {
             Query query = DatabaseService.ManufacturersQuery;
 
-            string dbUser = GetSchema("USER");
-            string dbPELMETRA = GetSchema("PELMETRA");
+            string dbUser = GetSchema(DatabaseConfig.UserDB);
+            string dbPELMETRA = GetSchema(DatabaseConfig.PelmetraDB);
 
             using (IConnectionWrapper fi3Conn = OpenConnection())
-            using (DataTable manufacturerUser = query.RetrieveData(fi3Conn, new object[] { "USER", dbUser }))
-            using (DataTable manufacturerPELMETRA = query.RetrieveData(fi3Conn, new object[] { "PELMETRA", dbPELMETRA }))
+            using (DataTable manufacturerUser = query.RetrieveData(fi3Conn, new object[] { DatabaseConfig.UserDB, dbUser }))
+            using (DataTable manufacturerPELMETRA = query.RetrieveData(fi3Conn, new object[] { DatabaseConfig.PelmetraDB, dbPELMETRA }))
                 return manufacturerUser.AsEnumerable().Concat(manufacturerPELMETRA.AsEnumerable())
                                        .Select(ToManufacturer).ToList();
         }

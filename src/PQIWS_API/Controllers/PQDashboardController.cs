@@ -18,7 +18,7 @@ namespace PQIWS_API.Controllers
         public FacilityInfo GetFacilityInfo(int facilityID)
         {
             Query query = DatabaseService.FacilityInfoQuery;
-            string db = GetSchema("USER");
+            string db = GetSchema(DatabaseConfig.UserDB);
 
             using (IConnectionWrapper fi3Conn = OpenConnection())
             using (DataTable facilityInfo = query.RetrieveData(fi3Conn, db, facilityID))
@@ -49,7 +49,7 @@ namespace PQIWS_API.Controllers
         public bool IsImpacted(int facilityID, double magnitude, double duration)
         {
             Query query = DatabaseService.IsImpactedQuery;
-            string db = GetSchema("USER");
+            string db = GetSchema(DatabaseConfig.UserDB);
 
             using (IConnectionWrapper fi3Conn = OpenConnection())
                 return query.ExecuteScalar<bool>(fi3Conn, db, facilityID, magnitude, duration);
@@ -60,7 +60,7 @@ namespace PQIWS_API.Controllers
         public List<EquipmentImpacted> GetEquipmentImpacted(int facilityID, double magnitude, double duration)
         {
             Query query = DatabaseService.GetEquipmentImpactedQuery;
-            string db = GetSchema("USER");
+            string db = GetSchema(DatabaseConfig.UserDB);
 
             using (IConnectionWrapper fi3Conn = OpenConnection())
             using (DataTable equipmentImpacted = query.RetrieveData(fi3Conn, db, facilityID, magnitude, duration))

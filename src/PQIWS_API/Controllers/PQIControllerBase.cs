@@ -38,9 +38,9 @@ namespace PQIWS_API.Controllers
         {
             switch (db)
             {
-                case "USER":
+                case DatabaseConfig.UserDB:
                     return String.Empty;
-                case "PELMETRA":
+                case DatabaseConfig.PelmetraDB:
                     return "PELMETRA_SHR.";
                 default:
                     throw new HttpResponseException(HttpStatusCode.NotFound);
@@ -50,9 +50,9 @@ namespace PQIWS_API.Controllers
         {
             switch (db)
             {
-                case "USER":
+                case DatabaseConfig.UserDB:
                     return "MY_SHR.";
-                case "PELMETRA":
+                case DatabaseConfig.PelmetraDB:
                     return "PELMETRA_SHR.";
                 default:
                     throw new HttpResponseException(HttpStatusCode.NotFound);

@@ -19,12 +19,12 @@ namespace PQIWS_API.Controllers
         {
             Query query = DatabaseService.SeriesQuery;
 
-            string dbUser = GetSchema("USER");
-            string dbPELMETRA = GetSchema("PELMETRA");
+            string dbUser = GetSchema(DatabaseConfig.UserDB);
+            string dbPELMETRA = GetSchema(DatabaseConfig.PelmetraDB);
 
             using (IConnectionWrapper fi3Conn = OpenConnection())
-            using (DataTable seriesUser = query.RetrieveData(fi3Conn, new object[] { "USER", dbUser }))
-            using (DataTable seriesPELMETRA = query.RetrieveData(fi3Conn, new object[] { "PELMETRA", dbPELMETRA }))
+            using (DataTable seriesUser = query.RetrieveData(fi3Conn, new object[] { DatabaseConfig.UserDB, dbUser }))
+            using (DataTable seriesPELMETRA = query.RetrieveData(fi3Conn, new object[] { DatabaseConfig.PelmetraDB, dbPELMETRA }))
                 return seriesUser.AsEnumerable().Concat(seriesPELMETRA.AsEnumerable())
                                     .Select(ToSeries).ToList();
         }
